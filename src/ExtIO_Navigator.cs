@@ -931,6 +931,30 @@ internal partial class Module1
 		return returnValue;
 	}
 
+	internal static unsafe sbyte interf_test()
+	{
+		sbyte* buf_out = stackalloc sbyte[64];
+		sbyte* buf_in = stackalloc sbyte[64];
+
+		buf_out[0] = (sbyte)'T';
+		for (int i = 1; i < 64; i++)
+		{
+			buf_out[i] = (sbyte)(i * 3);
+		}
+		if (USBBULK_WriteRead(buf_out, 64, buf_in, 63) != 63)
+		{
+			return 1;
+		}
+		for (int i = 0; i < 63; i++)
+		{
+			if (buf_in[i] != buf_out[i + 1])
+			{
+				return 1;
+			}
+		}
+		return 0;
+	}
+
 	internal static unsafe void date_drv_sent(sbyte* vdv_buf, int size_buf)
 	{
 		USBBULK_GetDriverCompileDate(vdv_buf, (uint)size_buf);
