@@ -44,6 +44,8 @@ internal partial class Module1
 	[FixedAddressValueType]
 	internal static unsafe delegate*<void>* __onexitend_app_domain;
 
+	internal static int lang_type;
+
 	[DllImport("msvcp80.dll", EntryPoint = "?eof@ios_base@std@@SA?BHXZ", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
