@@ -46,6 +46,22 @@ internal partial class Module1
 
 	internal static int lang_type;
 
+	internal static int lang_type2;
+
+	internal static int stop_iose;
+
+	internal static uint writeposold;
+
+	internal static uint maxwritepos;
+
+	internal static uint endwrite_seg;
+
+	internal static sbyte testreadflag;
+
+	internal static unsafe void* hMutex_ioses = CreateMutexA((_SECURITY_ATTRIBUTES*)((void*)((nint)0)), 0, (sbyte*)((void*)((nint)0)));
+
+	internal static unsafe void* hMutex_IOdata = CreateMutexA((_SECURITY_ATTRIBUTES*)((void*)((nint)0)), 0, (sbyte*)((void*)((nint)0)));
+
 	[DllImport("msvcp80.dll", EntryPoint = "?eof@ios_base@std@@SA?BHXZ", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
