@@ -11,6 +11,7 @@ namespace ExtIO_Navigator
 	{
 		private const int SEGMENT_SIZE = 4096;
 
+		private System.ComponentModel.IContainer components;
 		private Label label1;
 		private TextBox textBoxFile;
 		private Button buttonLoad;
@@ -31,14 +32,24 @@ namespace ExtIO_Navigator
 			}
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && this.components != null)
+			{
+				this.components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
 		private void InitializeComponent()
 		{
+			this.components = new System.ComponentModel.Container();
 			this.label1 = new Label();
 			this.textBoxFile = new TextBox();
 			this.buttonLoad = new Button();
 			this.buttonStop = new Button();
 			this.labelSegments = new Label();
-			this.timer1 = new System.Windows.Forms.Timer();
+			this.timer1 = new System.Windows.Forms.Timer(this.components);
 			this.SuspendLayout();
 			// 
 			// label1
