@@ -146,7 +146,6 @@ namespace ExtIO_Navigator
 			byte* cmd = stackalloc byte[5];
 			byte[] segment = new byte[SEGMENT_SIZE];
 			uint count = 0;
-			uint pos = 0;
 			bool failed = false;
 			bool stop = false;
 
@@ -160,7 +159,7 @@ namespace ExtIO_Navigator
 				Module1.maxwritepos = count;
 				using (FileStream file = new FileStream(this.file_name, FileMode.Create))
 				{
-					for (; pos < count; pos++)
+					for (uint pos = 0; pos < count; pos++)
 					{
 						Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
 						stop = Module1.stop_iose != 0;
