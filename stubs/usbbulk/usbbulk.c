@@ -80,7 +80,7 @@ int USBBULK_Write(const void *data, int size)
 		if (size < 5)
 			break;
 		n = little_endian(cmd + 1);
-		if (n < segment_count() && fseek(device, (long)n * SEGMENT_SIZE, SEEK_SET) == 0)
+		if (fseek(device, (long)n * SEGMENT_SIZE, SEEK_SET) == 0) /* past the end, fread gives 0 bytes */
 			answer_size = fread(answer, 1, SEGMENT_SIZE, device);
 		break;
 	}
