@@ -148,6 +148,7 @@ namespace ExtIO_Navigator
 			uint count = 0;
 			bool failed = false;
 			bool stop = false;
+			string file_error = null;
 
 			cmd[0] = (byte)'N';
 			if (Module1.USBBULK_WriteRead(cmd, 1, &count, 4) != 4)
@@ -157,37 +158,45 @@ namespace ExtIO_Navigator
 			else
 			{
 				Module1.maxwritepos = count;
-				using (FileStream file = new FileStream(this.file_name, FileMode.Create))
+				try
 				{
-					for (uint pos = 0; pos < count; pos++)
+					using (FileStream file = new FileStream(this.file_name, FileMode.Create))
 					{
-						Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
-						stop = Module1.stop_iose != 0;
-						Module1.ReleaseMutex(Module1.hMutex_ioses);
-						if (stop)
+						for (uint pos = 0; pos < count; pos++)
 						{
-							break;
+							Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+							stop = Module1.stop_iose != 0;
+							Module1.ReleaseMutex(Module1.hMutex_ioses);
+							if (stop)
+							{
+								break;
+							}
+							cmd[0] = (byte)'R';
+							cmd[1] = (byte)pos;
+							cmd[2] = (byte)(pos >> 8);
+							cmd[3] = (byte)(pos >> 16);
+							cmd[4] = (byte)(pos >> 24);
+							int size;
+							fixed (byte* p = segment)
+							{
+								size = Module1.USBBULK_WriteRead(cmd, 5, p, SEGMENT_SIZE);
+							}
+							if (size <= 0)
+							{
+								failed = true;
+								break;
+							}
+							file.Write(segment, 0, size);
+							Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+							Module1.writeposold = pos + 1;
+							Module1.ReleaseMutex(Module1.hMutex_ioses);
 						}
-						cmd[0] = (byte)'R';
-						cmd[1] = (byte)pos;
-						cmd[2] = (byte)(pos >> 8);
-						cmd[3] = (byte)(pos >> 16);
-						cmd[4] = (byte)(pos >> 24);
-						int size;
-						fixed (byte* p = segment)
-						{
-							size = Module1.USBBULK_WriteRead(cmd, 5, p, SEGMENT_SIZE);
-						}
-						if (size <= 0)
-						{
-							failed = true;
-							break;
-						}
-						file.Write(segment, 0, size);
-						Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
-						Module1.writeposold = pos + 1;
-						Module1.ReleaseMutex(Module1.hMutex_ioses);
 					}
+				}
+				catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
+				{
+					failed = true;
+					file_error = ex.Message;
 				}
 			}
 			if (!failed && !stop)
@@ -197,9 +206,19 @@ namespace ExtIO_Navigator
 				Module1.ReleaseMutex(Module1.hMutex_IOdata);
 			}
 			Module1.testreadflag = 0;
-			if (failed)
+			if (failed && this.IsHandleCreated)
 			{
-				this.BeginInvoke(new MethodInvoker(delegate { Module1.ioerr2(Module1.lang_type2); }));
+				this.BeginInvoke(new MethodInvoker(delegate
+				{
+					if (file_error != null)
+					{
+						MessageBox.Show(file_error, "Navigator", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					}
+					else
+					{
+						Module1.ioerr2(Module1.lang_type2);
+					}
+				}));
 			}
 		}
 	}

@@ -93,7 +93,7 @@ public class WindowTests : IDisposable
 	}
 
 	[Fact]
-	public void SessionWithoutFileNameOrReceiverStartsNothing()
+	public unsafe void SessionErrorsAreShownAndEndTheLoad()
 	{
 		Receiver.Unplug();
 		ExtIO_Navigator.FFLOAD form = OpenSession("");
@@ -102,6 +102,27 @@ public class WindowTests : IDisposable
 
 		form.Controls["textBoxFile"].Text = Path.GetTempFileName();
 		Assert.Equal(new[] { "Нарушено исполнение команд" }, Receiver.MessageBoxes(1, () => Receiver.Click(form, "buttonLoad")));
+		Assert.Equal(0, Module1.read_flag());
+		Assert.Equal(0, Module1.segwaitend());
+
+		// A file that can't be made is shown, and the load ends.
+		Receiver.PlugIn(4096);
+		string file = Path.Combine(Path.GetTempPath(), "no such folder", "session.bin");
+		form.Controls["textBoxFile"].Text = file;
+		Assert.Contains(file, Assert.Single(Receiver.MessageBoxes(1, () => Receiver.Click(form, "buttonLoad"))));
+		Assert.Equal(0, Module1.read_flag());
+		Assert.Equal(0, Module1.segwaitend());
+
+		// The receiver unplugged after the window is closed ends the load without the window.
+		Receiver.PlugIn(2 * 4096);
+		form.Controls["textBoxFile"].Text = Path.GetTempFileName();
+		Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+		Receiver.Click(form, "buttonLoad");
+		Receiver.RunUntil(() => Module1.maxwritepos == 2);
+		form.Close();
+		Receiver.Unplug();
+		Module1.ReleaseMutex(Module1.hMutex_ioses);
+		Receiver.RunUntil(() => Module1.read_flag() == 0);
 		Assert.Equal(0, Module1.read_flag());
 		Assert.Equal(0, Module1.segwaitend());
 	}
