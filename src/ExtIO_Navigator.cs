@@ -58,9 +58,9 @@ internal partial class Module1
 
 	internal static sbyte testreadflag;
 
-	internal static unsafe void* hMutex_ioses = CreateMutexA((_SECURITY_ATTRIBUTES*)((void*)((nint)0)), 0, (sbyte*)((void*)((nint)0)));
+	internal static unsafe void* hMutex_ioses = CreateMutexA(null, 0, null);
 
-	internal static unsafe void* hMutex_IOdata = CreateMutexA((_SECURITY_ATTRIBUTES*)((void*)((nint)0)), 0, (sbyte*)((void*)((nint)0)));
+	internal static unsafe void* hMutex_IOdata = CreateMutexA(null, 0, null);
 
 	[DllImport("msvcp80.dll", EntryPoint = "?eof@ios_base@std@@SA?BHXZ", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -596,11 +596,11 @@ internal partial class Module1
 	{
 		ushort* p2;
 		if (*(int*)src == 0)
-			p2 = (ushort*)((void*)((nint)0));
+			p2 = null;
 		else
 			p2 = SysAllocStringByteLen((sbyte*)(*(int*)src), SysStringByteLen((ushort*)(*(int*)src)));
 		*(int*)e = (int)p2;
-		if ((nint)(*(int*)src) != (nint)(void*)((nint)0) && (nint)p2 == (nint)0)
+		if (*(int*)src != 0 && p2 == null)
 		{
 			ThrowHResult(unchecked((int)2147942414u));
 		}
@@ -610,14 +610,14 @@ internal partial class Module1
 	internal static unsafe ushort* CopyBstr(ATL.CComBSTR* e)
 	{
 		if (*(int*)e == 0)
-			return (ushort*)((void*)((nint)0));
+			return null;
 		return SysAllocStringByteLen((sbyte*)(*(int*)e), SysStringByteLen((ushort*)(*(int*)e)));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IsBstrEmpty(ATL.CComBSTR* e)
 	{
-		return (nint)(*(int*)e) == (nint)(void*)((nint)0);
+		return *(int*)e == 0;
 	}
 
 	[SpecialName]
@@ -695,7 +695,7 @@ internal partial class Module1
 	{
 		int num = 0;
 
-		if (AfxWinInit(GetModuleHandleA((sbyte*)((void*)((nint)0))), (HINSTANCE__*)((void*)((nint)0)), GetCommandLineA(), 0) == 0)
+		if (AfxWinInit(GetModuleHandleA(null), null, GetCommandLineA(), 0) == 0)
 		{
 			System.Windows.Forms.MessageBox.Show("Fatal Error: MFC initialization failed", "SDRUSB ver.1.0", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 			num = 1;
@@ -795,7 +795,7 @@ internal partial class Module1
 
 	internal static unsafe ATL._ATL_SAFE_ALLOCA_IMPL.SafeAllocBufferManager* InitSafeAllocManager(ATL._ATL_SAFE_ALLOCA_IMPL.SafeAllocBufferManager* e)
 	{
-		*(int*)e = (int)((void*)((nint)0));
+		*(int*)e = 0;
 		return e;
 	}
 
@@ -812,9 +812,9 @@ internal partial class Module1
 			ThrowHResult(-2147024809);
 		}
 		ptr = (ATL._ATL_SAFE_ALLOCA_IMPL.SafeAllocBufferManager.CAtlSafeAllocBufferNode*)malloc(size);
-		if (ptr == (ATL._ATL_SAFE_ALLOCA_IMPL.SafeAllocBufferManager.CAtlSafeAllocBufferNode*)((void*)((nint)0)))
+		if (ptr == null)
 		{
-			return (void*)((nint)0);
+			return null;
 		}
 		*(int*)ptr = *(int*)e;
 		*(int*)e = (int)ptr;
@@ -823,7 +823,7 @@ internal partial class Module1
 
 	internal static unsafe ATL.CW2AEX* InitW2A(ATL.CW2AEX* e)
 	{
-		*(int*)e = (int)((void*)((nint)0));
+		*(int*)e = 0;
 		return e;
 	}
 
@@ -852,22 +852,22 @@ internal partial class Module1
 
 	internal static unsafe void ConvertW2A(ATL.CW2AConverter* e, ushort* psz, uint nConvertCodePage)
 	{
-		if (psz == (ushort*)((void*)((nint)0)))
+		if (psz == null)
 		{
-			*(int*)e = (int)((void*)((nint)0));
+			*(int*)e = 0;
 		}
 		else
 		{
-			int num = lstrlenW((ushort*)psz) + 1;
+			int num = lstrlenW(psz) + 1;
 			int num2 = num << 2;
 			AllocateBuffer((sbyte**)e, (uint)num2, (sbyte*)((nint)e + 4), 128u);
-			if (WideCharToMultiByte(nConvertCodePage, 0u, (ushort*)psz, num, (sbyte*)(*(int*)e), num2, (sbyte*)((void*)((nint)0)), (int*)((void*)((nint)0))) == 0)
+			if (WideCharToMultiByte(nConvertCodePage, 0u, psz, num, (sbyte*)(*(int*)e), num2, null, null) == 0)
 			{
 				if (GetLastError() == 122)
 				{
-					num2 = WideCharToMultiByte(nConvertCodePage, 0u, (ushort*)psz, num, (sbyte*)((void*)((nint)0)), 0, (sbyte*)((void*)((nint)0)), (int*)((void*)((nint)0)));
+					num2 = WideCharToMultiByte(nConvertCodePage, 0u, psz, num, null, 0, null, null);
 					AllocateBuffer((sbyte**)e, (uint)num2, (sbyte*)((nint)e + 4), 128u);
-					if (WideCharToMultiByte(nConvertCodePage, 0u, (ushort*)psz, num, (sbyte*)(*(int*)e), num2, (sbyte*)((void*)((nint)0)), (int*)((void*)((nint)0))) != 0)
+					if (WideCharToMultiByte(nConvertCodePage, 0u, psz, num, (sbyte*)(*(int*)e), num2, null, null) != 0)
 					{
 						return;
 					}
@@ -885,7 +885,7 @@ internal partial class Module1
 	internal static unsafe void AllocateW2A(ATL.CW2AEX* e, uint nBytes)
 	{
 		sbyte* ptr = (sbyte*)malloc(nBytes);
-		if (ptr == (sbyte*)((void*)((nint)0)))
+		if (ptr == null)
 		{
 			ThrowHResult(-2147024882);
 		}
@@ -937,7 +937,7 @@ internal partial class Module1
 		USBBULK_SetTimeout(300);
 
 		sbyte returnValue;
-		if ((nint)USBBULK_Open() == (nint)(void*)((nint)0))
+		if (USBBULK_Open() == null)
 		{
 			returnValue = 1;
 		}
@@ -1014,7 +1014,7 @@ internal partial class Module1
 		*(int*)((nint)e + 4) = (int)AfxGetInstanceHandleHelper();
 		if (*(int*)e != (sbyte)0)
 		{
-			InternalDllMain((HINSTANCE__*)(*(int*)((nint)e + 4)), 1u, (void*)((nint)0));
+			InternalDllMain((HINSTANCE__*)(*(int*)((nint)e + 4)), 1u, null);
 		}
 		return e;
 	}
@@ -1023,19 +1023,19 @@ internal partial class Module1
 	{
 		if (*(int*)e != (sbyte)0)
 		{
-			InternalDllMain((HINSTANCE__*)(*(int*)((nint)e + 4)), 0u, (void*)((nint)0));
+			InternalDllMain((HINSTANCE__*)(*(int*)((nint)e + 4)), 0u, null);
 		}
 	}
 
 	internal static unsafe PostRawDllMain* InitPostRawDllMain(PostRawDllMain* e)
 	{
-		RawDllMain((HINSTANCE__*)((void*)((nint)0)), 1u, (void*)((nint)0));
+		RawDllMain(null, 1u, null);
 		return e;
 	}
 
 	internal static unsafe void DestroyPostRawDllMain(PostRawDllMain* e)
 	{
-		RawDllMain((HINSTANCE__*)((void*)((nint)0)), 0u, (void*)((nint)0));
+		RawDllMain(null, 0u, null);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1363,7 +1363,7 @@ internal partial class Module1
 		IntPtr intPtr = new IntPtr(*(int*)e);
 		System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)intPtr;
 		gCHandle.Free();
-		*(int*)e = (int)((void*)((nint)0));
+		*(int*)e = 0;
 	}
 
 	[DebuggerStepThrough]
@@ -1488,7 +1488,7 @@ internal partial class Module1
 	internal static unsafe void SetHandle(ObjectHandle* e, object value)
 	{
 		ObjectHandle* ptr = e;
-		*(int*)ptr = (int)((void*)((nint)0));
+		*(int*)ptr = 0;
 		AssignHandle(ptr, value);
 	}
 
@@ -1496,7 +1496,7 @@ internal partial class Module1
 	internal static unsafe ValueType GetHandle(ObjectHandle* e)
 	{
 		ValueType result;
-		if (*(int*)e != (nint)(void*)((nint)0))
+		if (*(int*)e != 0)
 		{
 			IntPtr intPtr = new IntPtr(*(int*)e);
 			result = (ValueType)System.Runtime.InteropServices.GCHandle.FromIntPtr(intPtr);
