@@ -480,7 +480,7 @@ internal partial class Module1
 	internal static unsafe int CheckedMultiplyInt(int* piResult, int iLeft, int iRight)
 	{
 		long num = (long)iLeft * (long)iRight;
-		if ((ulong)(num + 2147483648L) <= 4294967295u)
+		if ((ulong)(num + 2147483648L) <= uint.MaxValue)
 		{
 			*piResult = (int)num;
 			return 0;
@@ -491,7 +491,7 @@ internal partial class Module1
 	internal static unsafe int CheckedMultiplyUInt(uint* piResult, uint iLeft, uint iRight)
 	{
 		ulong num = (ulong)iLeft * (ulong)iRight;
-		if (num > 4294967295uL)
+		if (num > uint.MaxValue)
 		{
 			return -2147024809;
 		}
@@ -757,7 +757,7 @@ internal partial class Module1
 
 	internal static unsafe int segwaitend()
 	{
-		WaitForSingleObject(hMutex_IOdata, 4294967295u);
+		WaitForSingleObject(hMutex_IOdata, uint.MaxValue);
 		uint result = endwrite_seg;
 		ReleaseMutex(hMutex_IOdata);
 		return (int)result;
@@ -765,7 +765,7 @@ internal partial class Module1
 
 	internal static unsafe int stop_ses()
 	{
-		WaitForSingleObject(hMutex_ioses, 4294967295u);
+		WaitForSingleObject(hMutex_ioses, uint.MaxValue);
 		stop_iose = 1;
 		ReleaseMutex(hMutex_ioses);
 		return 0;
@@ -773,7 +773,7 @@ internal partial class Module1
 
 	internal static unsafe int read_seg_ses()
 	{
-		WaitForSingleObject(hMutex_ioses, 4294967295u);
+		WaitForSingleObject(hMutex_ioses, uint.MaxValue);
 		uint result = writeposold;
 		ReleaseMutex(hMutex_ioses);
 		uint result2;
@@ -922,7 +922,7 @@ internal partial class Module1
 		ulong num = (ulong)tLeft * (ulong)tRight;
 		uint result;
 
-		if (num <= 4294967295u)
+		if (num <= uint.MaxValue)
 			result = (uint)num;
 		else
 		{

@@ -121,11 +121,11 @@ namespace ExtIO_Navigator
 				MessageBox.Show(Module1.lang_type2 == 0 ? "Введите имя файла" : "Enter a file name", "Navigator", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				return;
 			}
-			Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+			Module1.WaitForSingleObject(Module1.hMutex_ioses, uint.MaxValue);
 			Module1.stop_iose = 0;
 			Module1.writeposold = 0;
 			Module1.ReleaseMutex(Module1.hMutex_ioses);
-			Module1.WaitForSingleObject(Module1.hMutex_IOdata, 4294967295u);
+			Module1.WaitForSingleObject(Module1.hMutex_IOdata, uint.MaxValue);
 			Module1.endwrite_seg = 0;
 			Module1.ReleaseMutex(Module1.hMutex_IOdata);
 			Module1.testreadflag = 1;
@@ -164,7 +164,7 @@ namespace ExtIO_Navigator
 					{
 						for (uint pos = 0; pos < count; pos++)
 						{
-							Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+							Module1.WaitForSingleObject(Module1.hMutex_ioses, uint.MaxValue);
 							stop = Module1.stop_iose != 0;
 							Module1.ReleaseMutex(Module1.hMutex_ioses);
 							if (stop)
@@ -187,7 +187,7 @@ namespace ExtIO_Navigator
 								break;
 							}
 							file.Write(segment, 0, size);
-							Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+							Module1.WaitForSingleObject(Module1.hMutex_ioses, uint.MaxValue);
 							Module1.writeposold = pos + 1;
 							Module1.ReleaseMutex(Module1.hMutex_ioses);
 						}
@@ -201,7 +201,7 @@ namespace ExtIO_Navigator
 			}
 			if (!failed && !stop)
 			{
-				Module1.WaitForSingleObject(Module1.hMutex_IOdata, 4294967295u);
+				Module1.WaitForSingleObject(Module1.hMutex_IOdata, uint.MaxValue);
 				Module1.endwrite_seg = 1;
 				Module1.ReleaseMutex(Module1.hMutex_IOdata);
 			}

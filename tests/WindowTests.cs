@@ -80,7 +80,7 @@ public class WindowTests : IDisposable
 		Receiver.PlugIn(3 * 4096);
 		ExtIO_Navigator.FFLOAD form = OpenSession(Path.GetTempFileName());
 		// Holding the session mutex keeps the load from its first segment until Stop is asked.
-		Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+		Module1.WaitForSingleObject(Module1.hMutex_ioses, uint.MaxValue);
 		Receiver.Click(form, "buttonLoad");
 		Assert.Equal(1, Module1.read_flag());
 		Receiver.Click(form, "buttonStop");
@@ -116,7 +116,7 @@ public class WindowTests : IDisposable
 		// The receiver unplugged after the window is closed ends the load without the window.
 		Receiver.PlugIn(2 * 4096);
 		form.Controls["textBoxFile"].Text = Path.GetTempFileName();
-		Module1.WaitForSingleObject(Module1.hMutex_ioses, 4294967295u);
+		Module1.WaitForSingleObject(Module1.hMutex_ioses, uint.MaxValue);
 		Receiver.Click(form, "buttonLoad");
 		Receiver.RunUntil(() => Module1.maxwritepos == 2);
 		form.Close();
