@@ -623,11 +623,11 @@ internal partial class Module1
 	[SpecialName]
 	internal static unsafe ATL.CComVariant* AssignVariant(ATL.CComVariant* e, ATL.CComVariant* varSrc)
 	{
-		*(short*)e = (short)((ushort)(1u * 0u));
+		*(short*)e = 0;
 		int num = VariantCopy((tagVARIANT*)e, (tagVARIANT*)varSrc);
 		if (num < 0)
 		{
-			*(short*)e = (short)((ushort)(5u * 2u));
+			*(short*)e = 10;
 			*(int*)((nint)e + 8) = num;
 			ThrowHResult(num);
 		}
@@ -644,7 +644,7 @@ internal partial class Module1
 		int num = VariantCopy((tagVARIANT*)e, pSrc);
 		if (num < 0)
 		{
-			*(short*)e = (short)((ushort)(5u * 2u));
+			*(short*)e = 10;
 			*(int*)((nint)e + 8) = num;
 			ThrowHResult(num);
 		}
