@@ -708,37 +708,37 @@ internal partial class Module1
 	{
 		sbyte b = 0;
 
-		if ((uint)bin_in > 99u)
+		if (bin_in > 99)
 		{
-			return (byte)((byte)(0));
+			return 0;
 		}
-		while ((uint)bin_in >= 10u)
+		while (bin_in >= 10)
 		{
-			bin_in = (byte)((uint)bin_in - 10u);
+			bin_in -= 10;
 			b++;
 		}
-		return (byte)((uint)bin_in | (b << 4));
+		return (byte)(bin_in | (b << 4));
 	}
 
 	internal static byte BCDBIN(byte bcd_in)
 	{
-		return (byte)((byte)((bcd_in >>> 4) * 10) + (bcd_in & 0xF));
+		return (byte)((bcd_in >> 4) * 10 + (bcd_in & 0xF));
 	}
 
 	internal static int usb_open()
 	{
-		return (sbyte)init_usb_io();
+		return init_usb_io();
 	}
 
 	internal static int test_io()
 	{
-		return (sbyte)interf_test();
+		return interf_test();
 	}
 
 	internal static int Edit_settings(int lang)
 	{
 		lang_type = lang;
-		ExtIO_Navigator.form1 form = (new ExtIO_Navigator.form1());
+		ExtIO_Navigator.form1 form = new ExtIO_Navigator.form1();
 		form.Visible = true;
 		form.BringToFront();
 		form.Show();
@@ -748,7 +748,7 @@ internal partial class Module1
 	internal static int loadses(int lang)
 	{
 		lang_type2 = lang;
-		ExtIO_Navigator.FFLOAD form = (new ExtIO_Navigator.FFLOAD());
+		ExtIO_Navigator.FFLOAD form = new ExtIO_Navigator.FFLOAD();
 		form.Visible = true;
 		form.BringToFront();
 		form.Show();
@@ -790,7 +790,7 @@ internal partial class Module1
 
 	internal static int read_flag()
 	{
-		return (sbyte)testreadflag;
+		return testreadflag;
 	}
 
 	internal static unsafe ATL._ATL_SAFE_ALLOCA_IMPL.SafeAllocBufferManager* InitSafeAllocManager(ATL._ATL_SAFE_ALLOCA_IMPL.SafeAllocBufferManager* e)
@@ -943,7 +943,7 @@ internal partial class Module1
 		}
 		else
 		{
-			returnValue = (sbyte)0;
+			returnValue = 0;
 		}
 
 		return returnValue;
