@@ -85,7 +85,7 @@ internal partial class Module1
 	[DllImport("msvcp80.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe sbyte* aqz(std.string_buffer* p0);
+	public static extern unsafe sbyte* c_str(std.string_buffer* p0);
 
 	[DllImport("msvcp80.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -430,12 +430,12 @@ internal partial class Module1
 	[DllImport("msvcm80.dll", EntryPoint = "??0TypeInitException@TestCPP@@QAE@PBDPAVException@System@@@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void ars(string p0, Exception p1);
+	public static extern void ThrowTypeInitException(string p0, Exception p1);
 
 	[DllImport("msvcm80.dll", EntryPoint = "??0TypeInitException@TestCPP@@QAE@PBD@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void ars(string p0);
+	public static extern void ThrowTypeInitException(string p0);
 
 	[DllImport("msvcm80.dll", EntryPoint = "??0ProcessExitException@TestCPP@@QAE@XZ", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -445,12 +445,12 @@ internal partial class Module1
 	[DllImport("msvcm80.dll", EntryPoint = "??_0Trace@TestCPP@@QAEXPAVException@System@@0@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void aru(Exception p0, Exception p1);
+	public static extern void TraceCleanupFailure(Exception p0, Exception p1);
 
 	[DllImport("msvcm80.dll", EntryPoint = "??_0Trace@TestCPP@@QAEXP6AXPAXPAVEventArgs@System@@@Z@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void arv(EventHandler p0);
+	public static extern void RegisterDomainUnload(EventHandler p0);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -469,12 +469,12 @@ internal partial class Module1
 
 	internal static unsafe sbyte* LogicErrorWhat(std.logic_error* e)
 	{
-		return aqz((std.string_buffer*)((nint)e + 12));
+		return c_str((std.string_buffer*)((nint)e + 12));
 	}
 
 	internal static unsafe sbyte* RuntimeErrorWhat(std.runtime_error* e)
 	{
-		return aqz((std.string_buffer*)((nint)e + 12));
+		return c_str((std.string_buffer*)((nint)e + 12));
 	}
 
 	internal static unsafe int CheckedMultiplyInt(int* piResult, int iLeft, int iRight)
@@ -1209,7 +1209,7 @@ internal partial class Module1
 		EventHandler value = null;
 		SetMessage((MessageHandle*)e, "The C++ module failed to load during registration for the unload events.\n");
 		value = DomainUnload;
-		arv(value);
+		RegisterDomainUnload(value);
 	}
 
 	internal static void AppDomainCleanup()
@@ -1284,11 +1284,11 @@ internal partial class Module1
 		{
 			Exception inner = exception2;
 			exception = inner;
-			aru(innerException, exception);
+			TraceCleanupFailure(innerException, exception);
 		}
 		catch
 		{
-			aru(innerException, null);
+			TraceCleanupFailure(innerException, null);
 		}
 	}
 
@@ -1326,7 +1326,7 @@ internal partial class Module1
 			{
 				CleanupAfterFailure(e, ex3);
 			}
-			ars(GetMessage((MessageHandle*)e), ex3);
+			ThrowTypeInitException(GetMessage((MessageHandle*)e), ex3);
 		}
 		catch
 		{
@@ -1334,7 +1334,7 @@ internal partial class Module1
 			{
 				CleanupAfterFailure(e, null);
 			}
-			ars(GetMessage((MessageHandle*)e), null);
+			ThrowTypeInitException(GetMessage((MessageHandle*)e), null);
 		}
 	}
 
