@@ -1134,8 +1134,7 @@ internal partial class Module1
 	internal static unsafe int ThreadExit(void* cookie)
 	{
 		GC.KeepAlive(int.MaxValue);
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1206,10 +1205,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe void SetupUnloadEvents(LanguageSupport* e)
 	{
-		EventHandler value = null;
 		SetMessage((MessageHandle*)e, "The C++ module failed to load during registration for the unload events.\n");
-		value = DomainUnload;
-		RegisterDomainUnload(value);
+		RegisterDomainUnload(DomainUnload);
 	}
 
 	internal static void AppDomainCleanup()
@@ -1229,8 +1226,7 @@ internal partial class Module1
 			nativeCrtInitialized = false;
 		}
 		nativeStarted = false;
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -1261,7 +1257,6 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe void CleanupAfterFailure(LanguageSupport* e, Exception innerException)
 	{
-		Exception exception = null;
 		try
 		{
 			int num;
@@ -1280,10 +1275,8 @@ internal partial class Module1
 				UninitializeDefaultDomain();
 			}
 		}
-		catch (Exception exception2)
+		catch (Exception exception)
 		{
-			Exception inner = exception2;
-			exception = inner;
 			TraceCleanupFailure(innerException, exception);
 		}
 		catch
@@ -1296,9 +1289,7 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal static unsafe void Setup(LanguageSupport* e)
 	{
-		bool flag;
-		Exception ex3 = null;
-		flag = false;
+		bool flag = false;
 
 		System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 
@@ -1320,13 +1311,11 @@ internal partial class Module1
 		}
 		catch (Exception ex)
 		{
-			Exception ex2 = ex;
-			ex3 = ex2;
 			if (flag)
 			{
-				CleanupAfterFailure(e, ex3);
+				CleanupAfterFailure(e, ex);
 			}
-			ThrowTypeInitException(GetMessage((MessageHandle*)e), ex3);
+			ThrowTypeInitException(GetMessage((MessageHandle*)e), ex);
 		}
 		catch
 		{
