@@ -12,12 +12,12 @@ namespace ExtIO_Navigator
 		private const int SEGMENT_SIZE = 4096;
 
 		private System.ComponentModel.IContainer components;
-		private Label label1;
+		private Label labelFile;
 		private TextBox textBoxFile;
 		private Button buttonLoad;
 		private Button buttonStop;
 		private Label labelSegments;
-		private System.Windows.Forms.Timer timer1;
+		private System.Windows.Forms.Timer timerProgress;
 		private string file_name;
 
 		public FFLOAD()
@@ -26,7 +26,7 @@ namespace ExtIO_Navigator
 			if (Module1.lang_type2 == 0)
 			{
 				this.Text = "Загрузка сеанса";
-				this.label1.Text = "Файл:";
+				this.labelFile.Text = "Файл:";
 				this.buttonLoad.Text = "Загрузить";
 				this.buttonStop.Text = "Стоп";
 			}
@@ -44,20 +44,20 @@ namespace ExtIO_Navigator
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			this.label1 = new Label();
+			this.labelFile = new Label();
 			this.textBoxFile = new TextBox();
 			this.buttonLoad = new Button();
 			this.buttonStop = new Button();
 			this.labelSegments = new Label();
-			this.timer1 = new System.Windows.Forms.Timer(this.components);
+			this.timerProgress = new System.Windows.Forms.Timer(this.components);
 			this.SuspendLayout();
 			// 
-			// label1
+			// labelFile
 			// 
-			this.label1.AutoSize = true;
-			this.label1.Location = new Point(12, 15);
-			this.label1.Name = "label1";
-			this.label1.Text = "File:";
+			this.labelFile.AutoSize = true;
+			this.labelFile.Location = new Point(12, 15);
+			this.labelFile.Name = "labelFile";
+			this.labelFile.Text = "File:";
 			// 
 			// textBoxFile
 			// 
@@ -88,16 +88,16 @@ namespace ExtIO_Navigator
 			this.labelSegments.Name = "labelSegments";
 			this.labelSegments.Text = "0 / 0";
 			// 
-			// timer1
+			// timerProgress
 			// 
-			this.timer1.Enabled = true;
-			this.timer1.Interval = 200;
-			this.timer1.Tick += new EventHandler(this.timer1_Tick);
+			this.timerProgress.Enabled = true;
+			this.timerProgress.Interval = 200;
+			this.timerProgress.Tick += new EventHandler(this.timerProgress_Tick);
 			// 
 			// FFLOAD
 			// 
 			this.ClientSize = new Size(334, 105);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelFile);
 			this.Controls.Add(this.textBoxFile);
 			this.Controls.Add(this.buttonLoad);
 			this.Controls.Add(this.buttonStop);
@@ -109,7 +109,7 @@ namespace ExtIO_Navigator
 			this.PerformLayout();
 		}
 
-		private void timer1_Tick(object sender, EventArgs e)
+		private void timerProgress_Tick(object sender, EventArgs e)
 		{
 			this.labelSegments.Text = Module1.read_seg_ses() + " / " + Module1.maxwritepos;
 		}

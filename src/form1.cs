@@ -7,7 +7,7 @@ namespace ExtIO_Navigator
 	// The settings window: the receiver's clock, kept in BCD.
 	internal class form1 : Form
 	{
-		private Label label1;
+		private Label labelClock;
 		private Label labelTime;
 		private Button buttonSet;
 
@@ -17,24 +17,24 @@ namespace ExtIO_Navigator
 			if (Module1.lang_type == 0)
 			{
 				this.Text = "Настройки";
-				this.label1.Text = "Часы приёмника:";
+				this.labelClock.Text = "Часы приёмника:";
 				this.buttonSet.Text = "Установить время компьютера";
 			}
 		}
 
 		private void InitializeComponent()
 		{
-			this.label1 = new Label();
+			this.labelClock = new Label();
 			this.labelTime = new Label();
 			this.buttonSet = new Button();
 			this.SuspendLayout();
 			// 
-			// label1
+			// labelClock
 			// 
-			this.label1.AutoSize = true;
-			this.label1.Location = new Point(12, 15);
-			this.label1.Name = "label1";
-			this.label1.Text = "Receiver clock:";
+			this.labelClock.AutoSize = true;
+			this.labelClock.Location = new Point(12, 15);
+			this.labelClock.Name = "labelClock";
+			this.labelClock.Text = "Receiver clock:";
 			// 
 			// labelTime
 			// 
@@ -54,7 +54,7 @@ namespace ExtIO_Navigator
 			// form1
 			// 
 			this.ClientSize = new Size(284, 82);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelClock);
 			this.Controls.Add(this.labelTime);
 			this.Controls.Add(this.buttonSet);
 			this.FormBorderStyle = FormBorderStyle.FixedDialog;
